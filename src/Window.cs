@@ -6,12 +6,18 @@ using Newtonsoft.Json.Serialization;
 
 namespace WindowSwap
 {
-    class Window
+    public class Window
     {
-        private string WindowSwapMainURL = "https://window-swap.com";
-        private string WindowSwapURL = "https://window-swap.com/window";
-        private string WindowSwapJavascriptURL = "https://window-swap.com/static/js/";
+        private string WindowSwapMainURL = SiteURL("");
+        private string WindowSwapURL = SiteURL("/window");
+        private string WindowSwapJavascriptURL = SiteURL("/static/js/");
         private string AppID = "YOUR_VIMEO_APP_ID";
+
+        // The site's address comes from the WINDOWSWAP_URL environment variable when it is set.
+        private static string SiteURL(string path)
+        {
+            return (Environment.GetEnvironmentVariable("WINDOWSWAP_URL") ?? "https://window-swap.com") + path;
+        }
 
         public WindowItem GetWindow()
         {

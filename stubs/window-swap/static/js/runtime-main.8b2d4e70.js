@@ -1,0 +1,1 @@
+!function(e){var t={};function n(r){if(t[r])return t[r].exports;var o=t[r]={exports:{}};return e[r].call(o.exports,o,o.exports,n),o.exports}n.r=function(e){Object.defineProperty(e,"__esModule",{value:!0})},window.webpackJsonp=n}([]);
