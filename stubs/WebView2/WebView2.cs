@@ -29,15 +29,11 @@ namespace Microsoft.Web.WebView2.WinForms
             set
             {
                 // The first Source initialises the control: it navigates there, then is ready.
+                Load(value.AbsoluteUri);
                 if (CoreWebView2 == null)
                 {
                     CoreWebView2 = new CoreWebView2(this);
-                    Load(value.AbsoluteUri);
                     Post(() => CoreWebView2Ready?.Invoke(this, EventArgs.Empty));
-                }
-                else
-                {
-                    Load(value.AbsoluteUri);
                 }
             }
         }
