@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using WindowSwap;
 
 namespace WindowSwap.Example
@@ -16,20 +17,21 @@ namespace WindowSwap.Example
             Console.WriteLine("GetWindow: " + shown.Video + " | " + shown.Author + " | " + shown.Location);
             Console.WriteLine("GetStaticJavascriptUsed: " + window.GetStaticJavascriptUsed());
             Console.WriteLine("GetStaticJavascriptList: " + string.Join(", ", window.GetStaticJavascriptList()));
-            Console.WriteLine("GetAllWindows:");
-            foreach (WindowItem item in window.GetAllWindows())
+            PrintAll("GetAllWindows", window.GetAllWindows());
+            if (args.Length > 0)
+            {
+                PrintAll("GetAllWindows(" + args[0] + ")", window.GetAllWindows(args[0]));
+            }
+            Console.WriteLine("IsVimeoVideo: " + window.IsVimeoVideo(shown.Video));
+        }
+
+        static void PrintAll(string title, List<WindowItem> items)
+        {
+            Console.WriteLine(title + ":");
+            foreach (WindowItem item in items)
             {
                 Console.WriteLine("  " + item.Video + " | " + item.Author + " | " + item.Location);
             }
-            if (args.Length > 0)
-            {
-                Console.WriteLine("GetAllWindows(" + args[0] + "):");
-                foreach (WindowItem item in window.GetAllWindows(args[0]))
-                {
-                    Console.WriteLine("  " + item.Video + " | " + item.Author + " | " + item.Location);
-                }
-            }
-            Console.WriteLine("IsVimeoVideo: " + window.IsVimeoVideo(shown.Video));
         }
     }
 }
