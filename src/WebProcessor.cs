@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 
@@ -28,7 +29,7 @@ namespace WindowSwap
             webView.NavigationCompleted += WebView_NavigationCompletedAsync;
 
             // Wait for navigation to complete before returning.
-            while (!NavigationCompleted && GeneratedSource == "")
+            while (!NavigationCompleted)
             {
                 // Pumps the message loop so the browser's events can run on this thread; without
                 // it the wait never ends.
@@ -59,9 +60,15 @@ namespace WindowSwap
                 return;
             
             // Retry if iframe isn't found i.e. slow page loading or JavaScript not run
-            // because the page wasn't ready.
-            while (!GeneratedSource.Contains("iframe"))
+            // because the page wasn't ready. Tries are a quarter second apart; after ten, a page
+            // without one, such as a script or a file listing, is read as it stands.
+            int tries = 0;
+            while (!GeneratedSource.Contains("iframe") && tries < 10)
             {
+                if (tries++ > 0)
+                {
+                    await Task.Delay(250);
+                }
                 // ExecuteScriptAsync returns the result as a JSON string literal, quoted and
                 // escaped, which the steps below unwrap.
                 GeneratedSource = await webView.ExecuteScriptAsync("document.documentElement.innerHTML;");

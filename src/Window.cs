@@ -67,10 +67,10 @@ namespace WindowSwap
                 // "&amp;"-joined pairs and never adds the "?".
                 wit.Video = AddVimeoParameters("https://player.vimeo.com/video/" + result["url"] + "?autoplay=1");
                 wit.Author = result["author"];
-                // "&amp;" is replaced first so that "&amp;amp;" collapses in two steps. For
+                // "&amp;" is replaced twice so that "&amp;amp;" collapses in two steps. For
                 // example, "A &amp;amp; B" becomes "A &amp; B" and then "A & B".
                 wit.Author = wit.Author.Replace("&amp;", "&");
-                wit.Author = wit.Author.Replace("amp;", "&");
+                wit.Author = wit.Author.Replace("&amp;", "&");
                 wit.Location = result["location"];
 
                 items.Add(wit);
@@ -107,7 +107,7 @@ namespace WindowSwap
                 wit.Video = AddVimeoParameters("https://player.vimeo.com/video/" + result["url"] + "?autoplay=1");
                 wit.Author = result["author"];
                 wit.Author = wit.Author.Replace("&amp;", "&");
-                wit.Author = wit.Author.Replace("amp;", "&");
+                wit.Author = wit.Author.Replace("&amp;", "&");
                 wit.Location = result["location"];
 
                 items.Add(wit);
@@ -196,7 +196,7 @@ namespace WindowSwap
         private string GetAuthor(string rawHTML)
         {
             string regexPattern = "<span id=\"author\">(.+?)</span>";
-            return Regex.Match(rawHTML, regexPattern).Groups[1].Value.Replace("&amp;", "&").Replace("amp;", "&");
+            return Regex.Match(rawHTML, regexPattern).Groups[1].Value.Replace("&amp;", "&").Replace("&amp;", "&");
         }
 
         private string GetLocation(string rawHTML)

@@ -84,6 +84,8 @@ namespace WindowSwap.Tests
             Assert.StartsWith("<html><head><title>WindowSwap</title>", html);
             Assert.Contains("<iframe src=\"https://player.vimeo.com/video/", html);
             Assert.EndsWith("</body></html>", html);
+            // A page without an iframe is read in full and unwrapped too, once the tries end.
+            Assert.StartsWith("<html><head><title>/static/js/</title>", new WebProcessor().GetGeneratedHTML(site.URL + "/static/js/"));
         }
 
         [Fact]
