@@ -58,9 +58,9 @@ namespace WindowSwap
             jsonResults = jsonResults.Replace(",location:", ",\"location\":");
             jsonResults = jsonResults.Replace(",author:", ",\"author\":");
 
-            var desBy_Fwk_JsonConvert_WithRaw = JsonConvert.DeserializeObject<dynamic>(JsonHelper.DecodeJSString(jsonResults));
+            var results = JsonConvert.DeserializeObject<dynamic>(JsonHelper.DecodeJSString(jsonResults));
 
-            foreach (var result in desBy_Fwk_JsonConvert_WithRaw)
+            foreach (var result in results)
             {
                 WindowItem wit = new WindowItem();
                 // The query starts with "?autoplay=1" because AddVimeoParameters only appends
@@ -99,9 +99,9 @@ namespace WindowSwap
             jsonResults = jsonResults.Replace(",location:", ",\"location\":");
             jsonResults = jsonResults.Replace(",author:", ",\"author\":");
 
-            var desBy_Fwk_JsonConvert_WithRaw = JsonConvert.DeserializeObject<dynamic>(JsonHelper.DecodeJSString(jsonResults));
+            var results = JsonConvert.DeserializeObject<dynamic>(JsonHelper.DecodeJSString(jsonResults));
 
-            foreach (var result in desBy_Fwk_JsonConvert_WithRaw)
+            foreach (var result in results)
             {
                 WindowItem wit = new WindowItem();
                 wit.Video = AddVimeoParameters("https://player.vimeo.com/video/" + result["url"] + "?autoplay=1");
