@@ -165,14 +165,14 @@ namespace WindowSwap
             string rawHTML = wp.GetGeneratedHTML(WindowSwapJavascriptURL);
             rawHTML = Regex.Unescape(rawHTML);
             string regexPattern = "<td>(.*?)<td>";
-            foreach (var item in Regex.Matches(rawHTML, regexPattern))
+            foreach (Match item in Regex.Matches(rawHTML, regexPattern))
             {
-                string g = ((System.Text.RegularExpressions.Match)(item)).Groups[1].Value;
+                string cell = item.Groups[1].Value;
                 // Keeps main bundle files only, and drops source maps and the runtime-main chunk.
-                if (g.Contains("main.") && !g.Contains(".js.map") && !g.Contains("runtime-main"))
+                if (cell.Contains("main.") && !cell.Contains(".js.map") && !cell.Contains("runtime-main"))
                 {
                     // The link in the listing is relative, so the listing URL is prefixed.
-                    staticJS.Add(WindowSwapJavascriptURL + Regex.Match(g, "<a href=\"(.*?)\">").Groups[1].Value);
+                    staticJS.Add(WindowSwapJavascriptURL + Regex.Match(cell, "<a href=\"(.*?)\">").Groups[1].Value);
                 }
             }
             
