@@ -182,10 +182,9 @@ namespace WindowSwap
         private string GetVideo(string rawHTML)
         {
             string regexPattern = "<iframe src=\"(.+?)\"";
-            string video = "";
             // An empty string results when no iframe matches. IsVimeoVideo then returns false, and
             // the empty string is returned.
-            video = Regex.Match(rawHTML, regexPattern).Groups[1].Value;
+            string video = Regex.Match(rawHTML, regexPattern).Groups[1].Value;
             if (IsVimeoVideo(video))
             {
                 video = AddVimeoParameters(video);
